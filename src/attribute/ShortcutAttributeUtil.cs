@@ -1,0 +1,71 @@
+using System;
+using System.Reflection;
+using com.garrarel.entitysystem.entity;
+
+namespace com.garrarel.entitysystem.attribute
+{
+    /// <summary>
+    /// Injects or clears [Shortcut] fields on every component of an entity, including non-public
+    /// instance fields.
+    /// </summary>
+    public static class ShortcutAttributeUtil
+    {
+        /// <summary> Invokes fieldInfo/propertyInfo shortcut injection on each entity components that are annotated with the ShortcutAttribute </summary>
+        /// <param name="entity"></param>
+        public static void ShortcutInjection(IEntity entity)
+        {
+            if (entity == null) throw new ArgumentNullException("entity");
+            foreach (object component in entity.Components)
+            {
+                // A component's shortcut fields can point at other components of the same entity,
+                // so all components should be present before injection.
+                AssignShortcutValue(entity, component);
+            }
+        }
+
+        /// <summary> Invokes fieldInfo/propertyInfo shortcut removal on each entity components that are annotated with the ShortcutAttribute </summary>
+        /// <param name="entity"></param>
+        public static void ShortcutRemoval(IEntity entity)
+        {
+            if (entity == null) throw new ArgumentNullException("entity");
+            foreach (object component in entity.Components)
+            {
+                ClearShortcutValue(component);
+            }
+        }
+
+        /// <summary>Set all the fieldInfos with the ShortcutAttribute to null.</summary>
+        /// <param name="component"></param>
+        private static void ClearShortcutValue(object component)
+        {
+            if (component == null) throw new ArgumentNullException("component");
+
+            FieldInfo[] fieldInfos = component.GetType().GetFields<ShortcutAttribute>(
+                BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+
+            foreach (FieldInfo f in fieldInfos)
+            {
+                f.SetValue(component, null);
+            }
+        }
+
+        /// <summary>Finds in the entity all components corresponding to the types of the fieldInfos with the ShortcutAttribute and set the value</summary>
+        /// <param name="entity"></param>
+        /// <param name="component"></param>
+        private static void AssignShortcutValue(IEntity entity, object component)
+        {
+            Type t = component.GetType();
+
+            FieldInfo[] fieldInfos = t.GetFields<ShortcutAttribute>(
+                BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+
+            foreach (FieldInfo f in fieldInfos)
+            {
+                // The true flag is passed on to GetComponentByType; the lookup is by the field's
+                // declared type.
+                object c = entity.GetComponentByType(f.FieldType, true);
+                f.SetValue(component, c);
+            }
+        }
+    }
+}
