@@ -15,6 +15,8 @@ namespace com.garrarel.entitysystem.attribute
     /// </summary>
     public static class PersistentAttributeUtil
     {
+        private const BindingFlags MemberFlags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+
         /// <summary>
         /// Get all persistent key-value pairs
         /// </summary>
@@ -69,9 +71,7 @@ namespace com.garrarel.entitysystem.attribute
                 // rejected at read time rather than silently lost on load.
                 if (!p.CanRead || !p.CanWrite)
                 {
-                    // The placeholders are swapped: {1} receives the property name and {0} the
-                    // type.
-                    string err = String.Format("The {1}.{0} propertyInfo must be read/write to be persisted using the [Persistent] attribute", t, p.Name);
+                    string err = String.Format("The {0}.{1} propertyInfo must be read/write to be persisted using the [Persistent] attribute", t, p.Name);
                     throw new MemberAccessException(err);
                 }
                 l.Add(new KeyValue(p.Name, p.GetGetMethod().Invoke(component, null)));
@@ -104,9 +104,7 @@ namespace com.garrarel.entitysystem.attribute
 
             foreach (KeyValue keyValue in keyValues)
             {
-                // Lookup is by name only and uses the default public instance binding, so a
-                // private field marked [Persistent] is read out but never written back here.
-                FieldInfo f = t.GetField(keyValue.key);
+                FieldInfo f = t.GetField(keyValue.key, MemberFlags);
                 // if the keyValue is a FieldInfo
                 if (f != null)
                 {
@@ -117,7 +115,7 @@ namespace com.garrarel.entitysystem.attribute
                 }
 
                 // if the keyValue is a PropertyInfo
-                PropertyInfo p = t.GetProperty(keyValue.key);
+                PropertyInfo p = t.GetProperty(keyValue.key, MemberFlags);
                 // A key that matches no field or property on this component is skipped, because
                 // the same key list is offered to every component of the entity.
                 if (p != null)
@@ -130,7 +128,7 @@ namespace com.garrarel.entitysystem.attribute
                     catch (Exception e)
                     {
                         string msg = String.Format("Could not set value of the '{0}.{1}' property." +
-                                                   "This is often due to an faulty code block inside the property setter. Check inner exception for details.", p.Name, t);
+                                                   "This is often due to an faulty code block inside the property setter. Check inner exception for details.", t, p.Name);
                         var exception = new PersistentException(msg, e);
                         Log.Error(msg + exception.StackTrace);
                         // Setter failures are logged and rethrown wrapped; a failure stops the

@@ -73,6 +73,7 @@ namespace com.garrarel.entitysystem.entity
         private EntityManager()
         {
             Init();
+            Communication.OnConnectionSuccess += Communication_OnConnectionSuccess;
         }
 
         private void Init()
