@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using com.garrarel.entitysystem.attribute;
+using com.garrarel.entitysystem.component;
+using com.garrarel.entitysystem.entity;
+using com.garrarel.entitysystem.entity.collection;
+using com.garrarel.entitysystem.entity.messaging;
+using com.garrarel.entitysystem.entity.objects;
+using com.garrarel.entitysystem.prefab;
+using com.garrarel.entitysystem.prefab.adaptor;
+using com.garrarel.snowstorm.communication;
+using com.garrarel.snowstorm.template;
+using com.garrarel.snowstorm.template.attribute;
+using allalor.common.typeregistry;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace com.garrarel.entitysystem.tests
+{
+    /// <summary>
+    /// Puts the singletons back to their first state before and after each test.
+    /// </summary>
+    public abstract class ResetSingletons : IDisposable
+    {
+        protected ResetSingletons() { Reset(); }
+
+        public void Dispose() { Reset(); }
+
+        private static void Reset()
+        {
+            EntityManager.Instance.Reset();
+            PrefabManager.Instance.Reset();
+            TemplateManager.Instance.TemplateCache.Cache.Clear();
+            EntityUtility.AllowLegacyTemplates = false;
+            Communication.MainDriver.Disconnect();
+        }
+
+        protected static IPrefabAdaptor DefaultAdaptor
+        {
+            get { return PrefabManager.Instance.GetAdaptor(typeof(Entity)); }
+        }
+
+        /// <summary>
+        /// A prefab named "hero" with Stats, Health and a Brain whose shortcut points at the Body.
+        /// </summary>
+        protected static Entity AddHeroPrefab()
+        {
+            var prefab = new Entity { Name = "Hero", PrefabName = "hero" };
+            prefab.AttachComponent<Stats>();
+            prefab.AttachComponent<Health>();
+            prefab.AttachComponent<Body>();
+            prefab.AttachComponent<Brain>();
+            DefaultAdaptor.AddPrefab(prefab);
+            return prefab;
+        }
+    }
+
+    [DataComponent]
+    public class Stats { public int level = 1; }
+
+    [DataComponent(alias = "armor")]
+    public class Armor { public int value; }
+
+    public class Health { [Persistent] public int hp = 100; }
+
+    public class Body { }
+
+    public class BigBody : Body { }
+
+    public class Brain : IComponent, IDisposable
+    {
+        [Shortcut] public Body body;
+        public bool disposed;
+        public IEntity entity { get; set; }
+        public void Dispose() { disposed = true; }
+    }
+
+    public class Equipment { [DataComponentPart] public Armor armor; }
+
+    [TemplateComponent]
+    public class Look { public string color = "red"; }
+
+    [RemoteScript(alias = "ai")]
+    public class RemoteAi { }
+
+    [DatabaseCollection, RemoteClass(alias = "players")]
+    public sealed class PlayerCollection : AbstractCollection<PlayerCollection> { }
+
+    [DatabaseCollection]
+    public sealed class ItemCollection : AbstractCollection<ItemCollection> { }
+
+    /// <summary>
+    /// An adaptor for game objects, keeping its prefabs like the default one.
+    /// </summary>
+    public class GameObjectAdaptor : IPrefabAdaptor
+    {
+        private readonly EntityPrefabAdaptor prefabs = new EntityPrefabAdaptor();
+        public Type PrefabType { get { return typeof(GameObject); } }
+        public void AddPrefab(IEntity prefab) { prefabs.AddPrefab(prefab); }
+        public IEntity GetPrefab(string prefabName) { return prefabs.GetPrefab(prefabName); }
+        public bool HasPrefab(IEntity prefab) { return prefabs.HasPrefab(prefab); }
+        public bool HasPrefab(string prefabName) { return prefabs.HasPrefab(prefabName); }
+        public void RemovePrefab(IEntity prefab) { prefabs.RemovePrefab(prefab); }
+        public void RemovePrefab(string prefabName) { prefabs.RemovePrefab(prefabName); }
+        public IEntity Instantiate(string prefabName) { return prefabs.Instantiate(prefabName); }
+        public IEntity Reconstruct(TransportEntity transportEntity) { return prefabs.Reconstruct(transportEntity); }
+        public void Dispose() { prefabs.Dispose(); }
+    }
+}
