@@ -23,7 +23,6 @@ namespace com.garrarel.entitysystem.prefab.adaptor
 		public void AddPrefab(IEntity prefab)
 		{
 			if (prefab == null) throw new ArgumentNullException("prefab");
-			if (String.IsNullOrEmpty(prefab.PrefabName)) throw new ArgumentException("The prefab needs a PrefabName.", "prefab");
 			prefabs.Add(prefab.PrefabName, prefab);
 		}
 
