@@ -157,13 +157,11 @@ namespace com.garrarel.snowstorm.communication
 namespace com.garrarel.snowstorm.communication.task
 {
     /// <summary>
-    /// The outcome of one request. A handler added once the outcome is known runs at once.
+    /// The outcome of one request, known when the driver hands the task out: each handler added
+    /// runs at once if its outcome is the one that came.
     /// </summary>
     public class MessageTask<TRequest, TResponse>
     {
-        private readonly List<Action<TResponse>> responseHandlers = new List<Action<TResponse>>();
-        private readonly List<Action<Exception>> clientExceptionHandlers = new List<Action<Exception>>();
-        private readonly List<Action<ServerException>> serverExceptionHandlers = new List<Action<ServerException>>();
         private TResponse response;
         private Exception clientException;
         private ServerException serverException;
@@ -177,19 +175,16 @@ namespace com.garrarel.snowstorm.communication.task
 
         public void AddResponseHandler(Action<TResponse> handler)
         {
-            responseHandlers.Add(handler);
             if (response != null) handler(response);
         }
 
         public void AddClientExceptionHandler(Action<Exception> handler)
         {
-            clientExceptionHandlers.Add(handler);
             if (clientException != null) handler(clientException);
         }
 
         public void AddServerExceptionHandler(Action<ServerException> handler)
         {
-            serverExceptionHandlers.Add(handler);
             if (serverException != null) handler(serverException);
         }
 
@@ -201,19 +196,16 @@ namespace com.garrarel.snowstorm.communication.task
         internal void Complete(TResponse response)
         {
             this.response = response;
-            responseHandlers.ForEach(h => h(response));
         }
 
         internal void FailOnClient(Exception exception)
         {
             clientException = exception;
-            clientExceptionHandlers.ForEach(h => h(exception));
         }
 
         internal void FailOnServer(ServerException exception)
         {
             serverException = exception;
-            serverExceptionHandlers.ForEach(h => h(exception));
         }
     }
 }
