@@ -91,10 +91,13 @@ namespace com.garrarel.entitysystem.tests
         public void ReconstructPutsParentsFirstAndUpdatesCachedEntities()
         {
             DefaultAdaptor.AddPrefab(new GameObject { PrefabName = "node" });
-            var root = manager.Instantiate<GameObject>("node");
-            var child = manager.Instantiate<GameObject>("node");
+            DefaultAdaptor.AddPrefab(new GameObject { PrefabName = "escort" });
+            var convoy = new GameObject { PrefabName = "convoy" };
+            convoy.AddChild(new GameObject { PrefabName = "escort" });
+            DefaultAdaptor.AddPrefab(convoy);
+            var root = manager.Instantiate<GameObject>("convoy");
+            var child = (GameObject)root.GetChild(0);
             var grandchild = manager.Instantiate<GameObject>("node");
-            root.AddChild(child);
             child.AddChild(grandchild);
             child.Name = "child";
             child.OwnerId = new EntityId();
@@ -105,6 +108,7 @@ namespace com.garrarel.entitysystem.tests
             var rebuilt = manager.Reconstruct<GameObject>(transports);
 
             Assert.Equal(new[] { root.Id, child.Id, grandchild.Id }, rebuilt.Select(e => e.Id));
+            Assert.Equal(new[] { child.Id }, rebuilt[0].Children.Select(c => c.Id));
             Assert.Same(rebuilt[1], rebuilt[0].GetChild("child"));
             Assert.Same(rebuilt[1], rebuilt[2].Parent);
             Assert.Equal(child.OwnerId, rebuilt[1].OwnerId);

@@ -74,11 +74,14 @@ namespace com.garrarel.entitysystem.prefab.adaptor
 
 		/// <summary>
 		/// Returns a new instance of the transport's prefab, for the prefab manager to synchronise.
+		/// A game object comes without the prefab's children: each child has its own transport.
 		/// </summary>
 		public IEntity Reconstruct(TransportEntity transportEntity)
 		{
 			if (transportEntity == null) throw new ArgumentNullException("transportEntity");
-			return Instantiate(transportEntity.prefabName);
+			IEntity entity = Instantiate(transportEntity.prefabName);
+			if (entity is IGameObject) ((IGameObject)entity).RemoveChildren();
+			return entity;
 		}
 
 		public void Dispose()
