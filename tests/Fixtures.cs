@@ -4,7 +4,6 @@ using com.garrarel.entitysystem.attribute;
 using com.garrarel.entitysystem.component;
 using com.garrarel.entitysystem.entity;
 using com.garrarel.entitysystem.entity.collection;
-using com.garrarel.entitysystem.entity.messaging;
 using com.garrarel.entitysystem.entity.objects;
 using com.garrarel.entitysystem.prefab;
 using com.garrarel.entitysystem.prefab.adaptor;
@@ -93,18 +92,8 @@ namespace com.garrarel.entitysystem.tests
     /// <summary>
     /// An adaptor for game objects, keeping its prefabs like the default one.
     /// </summary>
-    public class GameObjectAdaptor : IPrefabAdaptor
+    public class GameObjectAdaptor : EntityPrefabAdaptor, IPrefabAdaptor
     {
-        private readonly EntityPrefabAdaptor prefabs = new EntityPrefabAdaptor();
-        public Type PrefabType { get { return typeof(GameObject); } }
-        public void AddPrefab(IEntity prefab) { prefabs.AddPrefab(prefab); }
-        public IEntity GetPrefab(string prefabName) { return prefabs.GetPrefab(prefabName); }
-        public bool HasPrefab(IEntity prefab) { return prefabs.HasPrefab(prefab); }
-        public bool HasPrefab(string prefabName) { return prefabs.HasPrefab(prefabName); }
-        public void RemovePrefab(IEntity prefab) { prefabs.RemovePrefab(prefab); }
-        public void RemovePrefab(string prefabName) { prefabs.RemovePrefab(prefabName); }
-        public IEntity Instantiate(string prefabName) { return prefabs.Instantiate(prefabName); }
-        public IEntity Reconstruct(TransportEntity transportEntity) { return prefabs.Reconstruct(transportEntity); }
-        public void Dispose() { prefabs.Dispose(); }
+        public new Type PrefabType { get { return typeof(GameObject); } }
     }
 }
