@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using com.garrarel.entitysystem.entity;
 using com.garrarel.entitysystem.entity.caching;
 using com.garrarel.entitysystem.entity.collection;
@@ -129,18 +128,7 @@ namespace com.garrarel.entitysystem.tests
         public void ResetDropsSubscribersAndCachedEntities()
         {
             IEntity hero = PrefabManager.Instance.Instantiate("hero");
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                manager.DumpQueue();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("Length: 0", output.ToString());
+            Assert.Contains("Length: 0", ConsoleOutput.Of(manager.DumpQueue));
 
             manager.GetEntity(hero.Id);
             manager.Reset();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text.RegularExpressions;
 using com.garrarel.entitysystem.entity;
 using com.garrarel.entitysystem.entity.objects;
@@ -15,20 +14,13 @@ namespace com.garrarel.entitysystem.tests
         [Fact]
         public void InitializeRegistersAndLogsOnce()
         {
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
+            string output = ConsoleOutput.Of(() =>
             {
                 EntitySystemAssembly.Initialize();
                 EntitySystemAssembly.Initialize();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            });
 
-            Assert.Single(Regex.Matches(output.ToString(), "'EntitySystem' initialized at version 1.0.0.0"));
+            Assert.Single(Regex.Matches(output, "'EntitySystem' initialized at version 1.0.0.0"));
             Assert.Equal(typeof(Entity).FullName, TypeRegistry.GetRegisteredClassName(typeof(Entity)));
             Assert.NotNull(TypeRegistry.GetRegisteredClassName(typeof(TemplateManager)));
         }

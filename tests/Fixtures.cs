@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using com.garrarel.entitysystem.attribute;
 using com.garrarel.entitysystem.component;
 using com.garrarel.entitysystem.entity;
@@ -52,6 +53,28 @@ namespace com.garrarel.entitysystem.tests
             prefab.AttachComponent<Brain>();
             DefaultAdaptor.AddPrefab(prefab);
             return prefab;
+        }
+    }
+
+    public static class ConsoleOutput
+    {
+        /// <summary>
+        /// What the action writes to the console.
+        /// </summary>
+        public static string Of(Action action)
+        {
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
         }
     }
 
