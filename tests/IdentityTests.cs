@@ -17,6 +17,8 @@ namespace com.garrarel.entitysystem.tests
             Assert.Equal(id.GetHashCode(), same.GetHashCode());
             Assert.True(id != other);
             Assert.False(id == null);
+            Assert.False(EntityId.Equals(id, null));
+            Assert.False(EntityId.Equals(null, id));
             Assert.True(EntityId.EMPTY == EntityId.EMPTY);
             Assert.NotEqual(EntityId.EMPTY, new EntityId());
             Assert.Matches("^EntityId databaseId=[0-9a-f]{24}, collectionName=DefaultCollection$", id.ToString());

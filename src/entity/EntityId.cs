@@ -76,7 +76,7 @@ namespace com.garrarel.entitysystem.entity
 
         public static Boolean Equals(EntityId a, EntityId b)
         {
-            return a.Equals(b);
+            return a == b;
         }
 
         public static Boolean operator ==(EntityId x, EntityId y)
