@@ -19,6 +19,8 @@ namespace com.garrarel.entitysystem.tests
             [Persistent] public List<int> scores { get; set; }
             [Persistent] public Dictionary<string, int> map;
             [Persistent] public int[] slots;
+            [Persistent] public DayOfWeek day;
+            [Persistent] public int? bonus;
             public string Secret { get { return secret; } }
         }
 
@@ -36,7 +38,7 @@ namespace com.garrarel.entitysystem.tests
             var entity = EntityWith(saved, new Health());
 
             var keyValues = PersistentAttributeUtil.GetPersistentKeyValue(entity);
-            Assert.Equal(6, keyValues.Count);
+            Assert.Equal(8, keyValues.Count);
             Assert.Contains(keyValues, kv => kv.key == "secret" && (string)kv.value == "s");
 
             PersistentAttributeUtil.SetPersistentKeyValue(entity, new List<KeyValue>
@@ -45,7 +47,9 @@ namespace com.garrarel.entitysystem.tests
                 new KeyValue("secret", "kept"),
                 new KeyValue("scores", new ArrayList { 1L, 2L }),
                 new KeyValue("map", new Dictionary<string, long> { { "a", 5L } }),
-                new KeyValue("slots", new ArrayList { 4, 5 }),
+                new KeyValue("slots", new ArrayList { 4L, 5 }),
+                new KeyValue("day", 2L),
+                new KeyValue("bonus", 3L),
                 new KeyValue("hp", "12"),
                 new KeyValue("unknown", 1)
             });
@@ -55,6 +59,8 @@ namespace com.garrarel.entitysystem.tests
             Assert.Equal(new List<int> { 1, 2 }, saved.scores);
             Assert.Equal(5, saved.map["a"]);
             Assert.Equal(new[] { 4, 5 }, saved.slots);
+            Assert.Equal(DayOfWeek.Tuesday, saved.day);
+            Assert.Equal(3, saved.bonus);
             Assert.Equal(12, entity.GetComponentByType<Health>().hp);
         }
 

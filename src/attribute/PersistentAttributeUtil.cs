@@ -192,7 +192,10 @@ namespace com.garrarel.entitysystem.attribute
                 {
                     // Convert.ChangeType throws on a failed conversion, for example a string such
                     // as "abc" converted to Int32.
-                    ret = Convert.ChangeType(ret, typefield);
+                    Type target = Nullable.GetUnderlyingType(typefield) ?? typefield;
+                    ret = target.IsEnum
+                        ? Enum.ToObject(target, Convert.ChangeType(ret, Enum.GetUnderlyingType(target)))
+                        : Convert.ChangeType(ret, target);
                     if (!typefield.IsAssignableFrom(typefield))
                     {
                         ret = null;
@@ -282,7 +285,7 @@ namespace com.garrarel.entitysystem.attribute
                 var array = (Array)Activator.CreateInstance(fieldType, (object)arrayLst.Count);
                 for (var i = 0; i < arrayLst.Count; i++)
                 {
-                    array.SetValue(arrayLst[i], i);
+                    array.SetValue(GetAssignableValue(arrayLst[i], fieldType.GetElementType()), i);
                 }
                 ret = array;
             }
