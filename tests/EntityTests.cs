@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using com.garrarel.entitysystem.attribute;
 using com.garrarel.entitysystem.entity;
 using com.garrarel.entitysystem.entity.objects;
 using com.garrarel.snowstorm.template;
@@ -11,6 +12,8 @@ namespace com.garrarel.entitysystem.tests
 {
     public class EntityTests
     {
+        public class Eyes { [Shortcut] public Body body { get; private set; } }
+
         [Fact]
         public void InitializeRegistersAndLogsOnce()
         {
@@ -52,7 +55,8 @@ namespace com.garrarel.entitysystem.tests
         {
             var brain = new Brain();
             var body = new Body();
-            var entity = new Entity { Components = new List<object> { brain, body } };
+            var eyes = new Eyes();
+            var entity = new Entity { Components = new List<object> { brain, body, eyes } };
 
             entity.Dispose();
             Assert.False(brain.disposed);
@@ -60,11 +64,13 @@ namespace com.garrarel.entitysystem.tests
             entity.Init();
             Assert.Same(entity, brain.entity);
             Assert.Same(body, brain.body);
+            Assert.Same(body, eyes.body);
             Assert.Throws<InvalidOperationException>(() => entity.Init());
 
             entity.Dispose();
             Assert.Null(brain.entity);
             Assert.Null(brain.body);
+            Assert.Null(eyes.body);
             Assert.True(brain.disposed);
             Assert.Null(entity.Components);
         }

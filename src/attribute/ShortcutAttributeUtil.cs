@@ -5,8 +5,8 @@ using com.garrarel.entitysystem.entity;
 namespace com.garrarel.entitysystem.attribute
 {
     /// <summary>
-    /// Injects or clears [Shortcut] fields on every component of an entity, including non-public
-    /// instance fields.
+    /// Injects or clears [Shortcut] fields and properties on every component of an entity, including
+    /// non-public instance members.
     /// </summary>
     public static class ShortcutAttributeUtil
     {
@@ -34,7 +34,7 @@ namespace com.garrarel.entitysystem.attribute
             }
         }
 
-        /// <summary>Set all the fieldInfos with the ShortcutAttribute to null.</summary>
+        /// <summary>Set all the fieldInfos and propertyInfos with the ShortcutAttribute to null.</summary>
         /// <param name="component"></param>
         private static void ClearShortcutValue(object component)
         {
@@ -47,9 +47,14 @@ namespace com.garrarel.entitysystem.attribute
             {
                 f.SetValue(component, null);
             }
+
+            foreach (PropertyInfo p in component.GetType().GetProperties<ShortcutAttribute>())
+            {
+                p.SetValue(component, null, null);
+            }
         }
 
-        /// <summary>Finds in the entity all components corresponding to the types of the fieldInfos with the ShortcutAttribute and set the value</summary>
+        /// <summary>Finds in the entity all components corresponding to the types of the fieldInfos and propertyInfos with the ShortcutAttribute and set the value</summary>
         /// <param name="entity"></param>
         /// <param name="component"></param>
         private static void AssignShortcutValue(IEntity entity, object component)
@@ -65,6 +70,11 @@ namespace com.garrarel.entitysystem.attribute
                 // declared type.
                 object c = entity.GetComponentByType(f.FieldType, true);
                 f.SetValue(component, c);
+            }
+
+            foreach (PropertyInfo p in t.GetProperties<ShortcutAttribute>())
+            {
+                p.SetValue(component, entity.GetComponentByType(p.PropertyType, true), null);
             }
         }
     }
