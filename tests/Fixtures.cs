@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using com.garrarel.entitysystem.attribute;
 using com.garrarel.entitysystem.component;
 using com.garrarel.entitysystem.entity;
@@ -111,6 +113,33 @@ namespace com.garrarel.entitysystem.tests
 
     [DatabaseCollection]
     public sealed class ItemCollection : AbstractCollection<ItemCollection> { }
+
+    /// <summary>
+    /// A collection whose creation, during DatabaseCollectionUtil's first scan, loads a new assembly
+    /// holding another collection, named LateCollectionName.
+    /// </summary>
+    [DatabaseCollection]
+    public sealed class LoadingCollection : AbstractCollection<LoadingCollection>
+    {
+        public const string LateCollectionName = "late.LateCollection";
+
+        public LoadingCollection()
+        {
+            var assembly = new PersistedAssemblyBuilder(new AssemblyName("LateCollections"), typeof(object).Assembly);
+            TypeBuilder type = assembly.DefineDynamicModule("LateCollections").DefineType(LateCollectionName, TypeAttributes.Public | TypeAttributes.Sealed);
+            Type parent = typeof(AbstractCollection<>).MakeGenericType(type);
+            type.SetParent(parent);
+            type.SetCustomAttribute(new CustomAttributeBuilder(typeof(DatabaseCollectionAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
+            ILGenerator il = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, Type.EmptyTypes).GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Call, TypeBuilder.GetConstructor(parent, typeof(AbstractCollection<>).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, Type.EmptyTypes)));
+            il.Emit(OpCodes.Ret);
+            type.CreateType();
+            var image = new MemoryStream();
+            assembly.Save(image);
+            Assembly.Load(image.ToArray());
+        }
+    }
 
     /// <summary>
     /// An adaptor for game objects, keeping its prefabs like the default one.

@@ -35,6 +35,7 @@ namespace com.garrarel.entitysystem.tests
             Assert.True(DatabaseCollectionUtil.isCanonicalNameValid(typeof(DefaultCollection).FullName));
             Assert.False(DatabaseCollectionUtil.isCanonicalNameValid("nothing"));
             Assert.Contains(typeof(ItemCollection).FullName, DatabaseCollectionUtil.collectionCNames);
+            Assert.NotNull(DatabaseCollectionUtil.GetCollection(LoadingCollection.LateCollectionName));
         }
     }
 }

@@ -20,6 +20,9 @@ namespace com.garrarel.entitysystem.entity.collection
         static DatabaseCollectionUtil()
         {
             collectionDict = new Dictionary<String, IDatabaseCollection>();
+            // Subscribing before the assemblies are listed registers an assembly loaded during the
+            // scan as well.
+            AppDomain.CurrentDomain.AssemblyLoad += OnAssemblyLoadEvent;
 
             Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
             foreach (Assembly a in assemblies)
@@ -35,9 +38,6 @@ namespace com.garrarel.entitysystem.entity.collection
                     throw new TypeLoadException(String.Format("Assembly '{0}' cannot be parsed.", a.FullName), e);
                 }
             }
-            // Subscribing after the initial scan means an assembly loaded during the scan may
-            // never be registered.
-            AppDomain.CurrentDomain.AssemblyLoad += OnAssemblyLoadEvent;
         }
 
         [Obsolete("This doesn't return the collectionNames anymore. It's returning collectionCanonicalNames.", true)]
@@ -51,12 +51,12 @@ namespace com.garrarel.entitysystem.entity.collection
 
         public static String[] collectionCNames
         {
-            get { return collectionDict.Keys.ToArray(); }
+            get { lock (collectionDict) return collectionDict.Keys.ToArray(); }
         }
 
         private static void OnAssemblyLoadEvent(Object sender, AssemblyLoadEventArgs args)
         {
-            ScanAssembly(args.LoadedAssembly);
+            lock (collectionDict) ScanAssembly(args.LoadedAssembly);
         }
 
         private static void ScanTypes(IEnumerable<Type> types)
@@ -95,15 +95,16 @@ namespace com.garrarel.entitysystem.entity.collection
                 var instance = (IDatabaseCollection)prop.GetGetMethod().Invoke(null, null);
                 String cName = instance.CollectionCanonicalName;
                 IDatabaseCollection existing;
-                // The check allows an equal collection through, but Add then throws on the
-                // duplicate key anyway.
+                // Collections are equal by name, so only the same singleton, from an assembly
+                // scanned twice, passes the check; it is registered once.
                 if (collectionDict.TryGetValue(cName, out existing))
                 {
-                    if (!existing.Equals(instance))
+                    if (!ReferenceEquals(existing, instance))
                     {
                         throw new InvalidOperationException(String.Format("Collection name '{0}' already registered to collection '{1}'.",
                             cName, existing.GetType().FullName));
                     }
+                    continue;
                 }
                 collectionDict.Add(cName, instance);
             }
@@ -141,9 +142,12 @@ namespace com.garrarel.entitysystem.entity.collection
         {
             IDatabaseCollection collection;
             // A null name makes TryGetValue throw ArgumentNullException.
-            if (collectionDict.TryGetValue(collectionCName, out collection))
+            lock (collectionDict)
             {
-                return collection;
+                if (collectionDict.TryGetValue(collectionCName, out collection))
+                {
+                    return collection;
+                }
             }
             return null;
         }
