@@ -156,10 +156,9 @@ namespace com.garrarel.entitysystem.entity.caching
         {
             if (entityIds == null) throw new ArgumentNullException("entityIds");
             List<IEntity> cachedEntities = Get(entityIds);
-            // ToDictionary throws if the same id appears twice in entityIds.
-            entityDict = cachedEntities.ToDictionary(e => e.Id);
-            // entityIds is enumerated twice, so a one-shot sequence gives a wrong count; duplicate
-            // ids also break the comparison.
+            // An id given twice finds the same cached entity twice, which the dictionary holds once.
+            entityDict = cachedEntities.Distinct().ToDictionary(e => e.Id);
+            // entityIds is enumerated twice, so a one-shot sequence gives a wrong count.
             return cachedEntities.Count == entityIds.Count();
         }
 
