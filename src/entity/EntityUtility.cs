@@ -136,13 +136,11 @@ namespace com.garrarel.entitysystem.entity
 		
 		public static List<object> GetDataComponents(IEntity entity)
 		{
-			var dataComponents = GetComponents (entity, typeof(DataComponentAttribute), typeof(DataComponentPartAttribute));
-			return dataComponents;
+			return GetComponents (entity, typeof(DataComponentAttribute), typeof(DataComponentPartAttribute));
 		}
 		public static List<object> GetTemplateComponents(IEntity entity)
 		{
-			var templateComponents = GetComponents(entity, typeof(TemplateComponentAttribute), typeof(TemplateComponentPartAttribute));
-			return templateComponents;
+			return GetComponents(entity, typeof(TemplateComponentAttribute), typeof(TemplateComponentPartAttribute));
 		}
 		/// <summary>
 		/// Collects every component whose class carries the class attribute, plus the non-null
@@ -218,9 +216,8 @@ namespace com.garrarel.entitysystem.entity
 			var dataPartMapping = new Dictionary<Type, Pair<object, FieldInfo>> ();
 			
 			// create mappings for all existing data-component-parts
-			foreach (var compent in entity.Components)
+			foreach (var component in entity.Components)
 			{
-				var component = compent;
 				Type type = component.GetType();
 				// Unlike GetComponents, this lookup passes no binding flags, so which fields it
 				// finds depends on the GetFields extension. A part field left out here cannot be a
