@@ -98,8 +98,7 @@ namespace com.garrarel.entitysystem.entity.caching
         public bool ContainsKey(EntityId entityId)
         {
             if (entityId == null) throw new ArgumentNullException("entityId");
-            var ret = entityCache.ContainsKey(entityId);
-            return ret;
+            return entityCache.ContainsKey(entityId);
         }
 
 
@@ -119,8 +118,7 @@ namespace com.garrarel.entitysystem.entity.caching
         {
             if (entityId == null) throw new ArgumentNullException("entityId");
 
-            var ret = entityCache.Get(entityId);
-            return ret;
+            return entityCache.Get(entityId);
         }
 
         /// <summary>
@@ -131,7 +129,7 @@ namespace com.garrarel.entitysystem.entity.caching
         public List<IEntity> Get(IEnumerable<EntityId> entityIds)
         {
             if (entityIds == null) throw new ArgumentNullException("entityIds");
-            var creditLst = new List<IEntity>();
+            var entityLst = new List<IEntity>();
             foreach (EntityId id in entityIds)
             {
                 IEntity entity = Get(id);
@@ -139,11 +137,11 @@ namespace com.garrarel.entitysystem.entity.caching
                 // than the input.
                 if (entity != null)
                 {
-                    creditLst.Add(entity);
+                    entityLst.Add(entity);
                 }
             }
 
-            return creditLst;
+            return entityLst;
         }
 
         /// <summary>
@@ -193,10 +191,7 @@ namespace com.garrarel.entitysystem.entity.caching
         {
             if (parentId == null) throw new ArgumentNullException("parentId");
             // This is a linear scan over every cached entity; there is no parent index.
-            var entityLst =
-                entityCache.Values.Where(entity => (entity.ParentId == parentId))
-                    .ToList();
-            return entityLst;
+            return entityCache.Values.Where(entity => (entity.ParentId == parentId)).ToList();
         }
 
         /// <summary>
