@@ -163,8 +163,7 @@ namespace com.garrarel.entitysystem.entity.objects {
       if (type == null)
         throw new ArgumentNullException("type");
 
-      bool hasComponent = GetComponentByType(type) != null;
-      return hasComponent;
+      return GetComponentByType(type) != null;
     }
 
 
@@ -172,8 +171,7 @@ namespace com.garrarel.entitysystem.entity.objects {
       if (type == null)
         throw new ArgumentNullException("type");
 
-      bool hasComponent = GetComponentByType(type, strictType) != null;
-      return hasComponent;
+      return GetComponentByType(type, strictType) != null;
     }
 
 
