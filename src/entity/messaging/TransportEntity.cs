@@ -47,8 +47,7 @@ namespace com.garrarel.entitysystem.entity.messaging
         public static TransportEntity Instantiate(IEntity entity)
         {
             if (entity == null) throw new ArgumentNullException("entity");
-            var transport = Instantiate_private(entity);
-            return transport;
+            return Instantiate_private(entity);
         }
 
         /// <summary>
@@ -71,8 +70,7 @@ namespace com.garrarel.entitysystem.entity.messaging
         public static List<TransportEntity> Instantiate(IEnumerable<IEntity> entities)
         {
             if (entities == null) throw new ArgumentNullException("entities");
-            var transports = Instantiate(entities, false);
-            return transports;
+            return Instantiate(entities, false);
         }
 
         public static List<TransportEntity> Instantiate(IEnumerable<IEntity> entities, bool includeChildren)
@@ -112,7 +110,7 @@ namespace com.garrarel.entitysystem.entity.messaging
                                                 "implementation. Check innerException for details.", ex);
             }
 
-            var transport = new TransportEntity
+            return new TransportEntity
             {
                 entityId   = entity.Id,
                 templateId = entity.TemplateId,
@@ -123,8 +121,6 @@ namespace com.garrarel.entitysystem.entity.messaging
                 dataComponents  = Cloner.Clone(EntityUtility.GetDataComponents(entity)),
                 keyValueStore   = Cloner.Clone(PersistentAttributeUtil.GetPersistentKeyValue(entity))
             };
-
-            return transport;
         }
 
         /// <summary>
