@@ -254,8 +254,7 @@ namespace com.garrarel.entitysystem.attribute
                     var size = source.Count;
                     for (var i = 0; i < size; i++)
                     {
-                        var obj = source[i];
-                        newList.Add(GetAssignableValue(obj, fieldParams[0]));
+                        newList.Add(GetAssignableValue(source[i], fieldParams[0]));
                     }
                     ret = newList;
                 }
@@ -272,8 +271,7 @@ namespace com.garrarel.entitysystem.attribute
                 var size = source.Count;
                 for (var i = 0; i < size; i++)
                 {
-                    var obj = source[i];
-                    newList.Add(GetAssignableValue(obj, fieldParams[0]));
+                    newList.Add(GetAssignableValue(source[i], fieldParams[0]));
                 }
                 ret = newList;
             }
@@ -282,7 +280,7 @@ namespace com.garrarel.entitysystem.attribute
             else if (fieldType.IsArray && value is ArrayList)
             {
                 var arrayLst = value as ArrayList;
-                var array = (Array)Activator.CreateInstance(fieldType, (object)arrayLst.Count);
+                var array = (Array)Activator.CreateInstance(fieldType, arrayLst.Count);
                 for (var i = 0; i < arrayLst.Count; i++)
                 {
                     array.SetValue(GetAssignableValue(arrayLst[i], fieldType.GetElementType()), i);
