@@ -68,8 +68,7 @@ namespace com.garrarel.entitysystem.attribute
             {
                 // The true flag is passed on to GetComponentByType; the lookup is by the field's
                 // declared type.
-                object c = entity.GetComponentByType(f.FieldType, true);
-                f.SetValue(component, c);
+                f.SetValue(component, entity.GetComponentByType(f.FieldType, true));
             }
 
             foreach (PropertyInfo p in t.GetProperties<ShortcutAttribute>())
