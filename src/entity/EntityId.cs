@@ -105,10 +105,10 @@ namespace com.garrarel.entitysystem.entity
             String collectionName = databaseCollection ?? String.Empty;
             // Only the text after the last dot is kept, for example "a.b.DefaultCollection"
             // becomes "DefaultCollection".
-            var s = collectionName.LastIndexOf(".", StringComparison.Ordinal); // we want only the Type name.
-            if (s > -1)
+            var lastDot = collectionName.LastIndexOf(".", StringComparison.Ordinal); // we want only the Type name.
+            if (lastDot > -1)
             {
-                collectionName = collectionName.Substring(s + 1);
+                collectionName = collectionName.Substring(lastDot + 1);
             }
             return String.Format(TO_STRING_TEMPLATE, oid.ValueOf(), collectionName);
         }
