@@ -622,7 +622,7 @@ namespace com.garrarel.entitysystem.entity
 
             // Only private instance methods are searched, which matches the Raise methods below. A
             // public or static one would not be found.
-            MethodInfo method = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.NonPublic);
 
             if (method == null)
             {
@@ -695,7 +695,7 @@ namespace com.garrarel.entitysystem.entity
         {
             // Lists only requests not yet sent. Since SendMessage drains at once, the queue is
             // usually empty here.
-            Log.Debug("EntityManagerImpl::DumpQueue: Start Dumping Queue : " + System.DateTime.Now);
+            Log.Debug("EntityManagerImpl::DumpQueue: Start Dumping Queue : " + DateTime.Now);
             Log.Debug("EntityManagerImpl::DumpQueue: Length: " + requestQueue.Count);
             int i = 0;
             foreach (object request in requestQueue)
