@@ -10,7 +10,7 @@ namespace com.garrarel.entitysystem.attribute
     /// </summary>
     public static class ShortcutAttributeUtil
     {
-        /// <summary> Invokes fieldInfo/propertyInfo shortcut injection on each entity components that are annotated with the ShortcutAttribute </summary>
+        /// <summary> Invokes field/property shortcut injection on each entity components that are annotated with the ShortcutAttribute </summary>
         /// <param name="entity"></param>
         public static void ShortcutInjection(IEntity entity)
         {
@@ -23,7 +23,7 @@ namespace com.garrarel.entitysystem.attribute
             }
         }
 
-        /// <summary> Invokes fieldInfo/propertyInfo shortcut removal on each entity components that are annotated with the ShortcutAttribute </summary>
+        /// <summary> Invokes field/property shortcut removal on each entity components that are annotated with the ShortcutAttribute </summary>
         /// <param name="entity"></param>
         public static void ShortcutRemoval(IEntity entity)
         {
@@ -34,7 +34,7 @@ namespace com.garrarel.entitysystem.attribute
             }
         }
 
-        /// <summary>Set all the fieldInfos and propertyInfos with the ShortcutAttribute to null.</summary>
+        /// <summary>Set all the fields and properties with the ShortcutAttribute to null.</summary>
         /// <param name="component"></param>
         private static void ClearShortcutValue(object component)
         {
@@ -54,7 +54,7 @@ namespace com.garrarel.entitysystem.attribute
             }
         }
 
-        /// <summary>Finds in the entity all components corresponding to the types of the fieldInfos and propertyInfos with the ShortcutAttribute and set the value</summary>
+        /// <summary>Finds in the entity all components corresponding to the types of the fields and properties with the ShortcutAttribute and set the value</summary>
         /// <param name="entity"></param>
         /// <param name="component"></param>
         private static void AssignShortcutValue(IEntity entity, object component)
