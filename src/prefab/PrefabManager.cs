@@ -496,7 +496,7 @@ namespace com.garrarel.entitysystem.prefab
             // Sorting works on a copy, so the caller's list keep its order. The result follows the
             // sorted order, not the input order.
             var myEntities = new List<TransportEntity>(transportEntities);
-                SortBySceneGraphHierarchy(myEntities);
+            SortBySceneGraphHierarchy(myEntities);
 
             var reconstructedEntities = new List<IEntity>(myEntities.Count);
             foreach (var transport in myEntities)
